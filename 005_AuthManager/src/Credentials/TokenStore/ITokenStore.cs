@@ -1,0 +1,12 @@
+namespace AuthManager.Credentials.TokenStore
+{
+    public interface ITokenStore
+    {
+        /// <summary>
+        /// Returns the holder as stored; that value is what gets cached.
+        /// </summary>
+        TokensDataHolder Save(string userMail, TokensDataHolder token);
+
+        TokensDataHolder Load(string userMail);
+    }
+}

@@ -36,7 +36,7 @@ namespace Sync
         private readonly string _privateCalendarsFolderName = "Мои календари";
         private readonly int _badAuthTriesMax = 2;
 
-        private static readonly Logger LoggerWm = LogManager.GetCurrentClassLogger();
+        private static readonly Logger LoggerWm = NLog.LogManager.GetCurrentClassLogger();
 
         public CalDavSync
             (
@@ -363,10 +363,10 @@ namespace Sync
 
             if (string.IsNullOrEmpty(settings.CalDavAddress))
                 throw new Exception("В настройках не задан адрес CalDAV сервера VK WorkSpace");
-            // For VK WorkSpace without a password, the user is asked for one. If the dialog gives
-            // none, the whole update is skipped.
+            // On-prem without a password, the user is asked for one. If the dialog gives none, the
+            // whole update is skipped.
             if (String.IsNullOrEmpty(settings.Password) 
-                && settings.SolutionType == SolutionType.VK_WorkSpace)
+                && settings.SolutionType == SolutionType.OnPrem)
             {
                 RequestPassword(settings);
                 if (String.IsNullOrEmpty(settings.Password)) return;

@@ -25,6 +25,9 @@ namespace Sync
         protected override MAPIFolder CreateFolder( MAPIFolder primaryFolder, 
                                                     string folderName)
              => primaryFolder.Folders.Add(folderName, OlDefaultFolders.olFolderContacts);
+
+        protected override NavigationGroups GetNavigationGroups()
+            => ((ContactsModule)GetNavigationModules().GetNavigationModule(OlNavigationModuleType.olModuleContacts)).NavigationGroups;
         
     }
 }

@@ -59,6 +59,33 @@ namespace Sync
         private static SyncStates ProgressBarState { get; set; }
 
         #region methods
+        /// <summary>
+        /// The add-in's start, called by the host: builds the sync components for the session's
+        /// profile, subscribes the handlers and starts the start-up timer, whose tick creates the
+        /// component container.
+        /// </summary>
+        public static void Start(Microsoft.Office.Interop.Outlook.Application application)
+        {
+            Application = application;
+            Configuration.SettingsProvider.Init(application.Session.CurrentProfileName);
+
+            _uiService = new WinFormsUIService();
+            _calendarFolderManager = new CalendarFolderManager(application, s_logger);
+            _contactsFolderManager = new ContactsFolderManager(application, s_logger);
+            _calDavSynchronizer = new CalDavSync(_uiService, _calendarFolderManager, s_logger);
+            _cardDavSynchronizer = new CardDavSync(_contactsFolderManager, s_logger);
+            SynchronizerFactory.AuthService = new SynchronizeAuthService();
+
+            _explorers = application.Explorers;
+            _explorers.NewExplorer += Explorers_NewExplorer;
+            ((ApplicationEvents_11_Event)application).Quit += ThisAddIn_Quit;
+            Configuration.SettingsProvider.SaveSettingsEvent += SettingsProvider_SaveSettingsEvent;
+
+            _startupTimer = new System.Windows.Forms.Timer { Interval = 1000 };
+            _startupTimer.Tick += StartupTimer_Tick;
+            _startupTimer.Enabled = true;
+        }
+
         public static event EventHandler SynchronizationFailedWhileReportsFormWasNotVisible;
 
         public static event EventHandler<SchedulerStatusEventArgs> StatusChanged;
@@ -100,10 +127,10 @@ namespace Sync
                 // on a duplicate Id.
                 var options = optionsToDelete.ToDictionary(a => a.Id, a => a);
 
-                // Debug logging is on for the Full and Normal levels only. It is skipped when no
+                // Debug logging is on for the Trace and Debug levels only. It is skipped when no
                 // general options could be loaded.
                 if (oldGeneralOptions != null)
-                    oldGeneralOptions.EnableDebugLog = settings.LogLevel == Configuration.LogLevel.Full || settings.LogLevel == Configuration.LogLevel.Normal;
+                    oldGeneralOptions.EnableDebugLog = settings.LogLevel == Configuration.LogLevel.Trace || settings.LogLevel == Configuration.LogLevel.Debug;
 
                 // Calendars, then contacts, then one save of the whole dictionary, so the save
                 // sees both updates.

@@ -1,7 +1,6 @@
 using AuthManager;
 using CalDavSynchronizer.DataAccess;
 using Configuration;
-using GraphQL.Client.Http;
 using GraphQL.Formatter;
 using Microsoft.VisualStudio.Threading;
 using NLog;
@@ -9,7 +8,7 @@ using System.Net.Http;
 
 namespace Sync
 {
-    class SynchronizeAuthService: IAuthService
+    class SynchronizeAuthService: CalDavSynchronizer.DataAccess.IAuthService
     {
         private IAuthServiceVM _authServiceVM;
         public SynchronizeAuthService()

@@ -10,7 +10,6 @@ using CommonComponents.Animations;
 using GraphQL;
 using GraphQL.URL;
 using Sync;
-using Configuration = WmConfig.Configuration;
 
 namespace WsVsto.Forms.Components
 {

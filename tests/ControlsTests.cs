@@ -40,79 +40,88 @@ namespace WmTests
         [Fact]
         public void SaasLocksTheSsoBoxAndTypedFieldsReachTheViewModel()
         {
-            var vm = new SettingsVm { SolutionType = SolutionType.OnPrem, UseSso = true };
-            var (form, control) = Show(vm);
-            using (form)
+            UiThread.Run(() =>
             {
-                var sso = Find<CheckBox>(control, "chbUseSso");
-                Assert.True(sso.Checked);
-                vm.SolutionType = SolutionType.Saas;
-                Assert.False(sso.Checked);
-                Assert.False(sso.Enabled);
-                Assert.False(vm.UseSso);
-                vm.SolutionType = SolutionType.OnPrem;
-                Assert.True(sso.Enabled);
+                var vm = new SettingsVm { SolutionType = SolutionType.OnPrem, UseSso = true };
+                var (form, control) = Show(vm);
+                using (form)
+                {
+                    var sso = Find<CheckBox>(control, "chbUseSso");
+                    Assert.True(sso.Checked);
+                    vm.SolutionType = SolutionType.Saas;
+                    Assert.False(sso.Checked);
+                    Assert.False(sso.Enabled);
+                    Assert.False(vm.UseSso);
+                    vm.SolutionType = SolutionType.OnPrem;
+                    Assert.True(sso.Enabled);
 
-                Find<TextBox>(control, "tbEmailAddress").Text = "typed@example.test";
-                Find<TextBox>(control, "tbCalDavAddress").Text = "http://typed.example.test";
-                control.ValidateChildren();
-                Assert.Equal("typed@example.test", vm.Email);
-                Assert.Equal("http://typed.example.test", vm.CalDavAddress);
-            }
+                    Find<TextBox>(control, "tbEmailAddress").Text = "typed@example.test";
+                    Find<TextBox>(control, "tbCalDavAddress").Text = "http://typed.example.test";
+                    control.ValidateChildren();
+                    Assert.Equal("typed@example.test", vm.Email);
+                    Assert.Equal("http://typed.example.test", vm.CalDavAddress);
+                }
+            });
         }
 
         [Fact]
         public void CheckAddressButtonRunsTheFourChecks()
         {
-            _server.UseProfile(Anna, SolutionType.OnPrem, "anna-pass");
-            var vm = new SettingsVm
+            UiThread.Run(() =>
             {
-                SolutionType = SolutionType.OnPrem, UseSso = true, Email = Anna, Password = "anna-pass",
-                CalDavAddress = _server.Url, CardDavAddress = _server.Url, WebDavAddress = _server.Url + "/",
-                GraphQlAddress = _server.Url + "/graphql"
-            };
-            var (form, control) = Show(vm);
-            using (form)
-            {
-                var button = Find<Button>(control, "checkConnection");
-                button.PerformClick();
-                Assert.Equal("Проверка сервисов CalDAV, CardDAV, WebDAV, GraphQL прошла успешно", MessagePump.NextMessageBox());
+                _server.UseProfile(Anna, SolutionType.OnPrem, "anna-pass");
+                var vm = new SettingsVm
+                {
+                    SolutionType = SolutionType.OnPrem, UseSso = true, Email = Anna, Password = "anna-pass",
+                    CalDavAddress = _server.Url, CardDavAddress = _server.Url, WebDavAddress = _server.Url + "/",
+                    GraphQlAddress = _server.Url + "/graphql"
+                };
+                var (form, control) = Show(vm);
+                using (form)
+                {
+                    var button = Find<Button>(control, "checkConnection");
+                    button.PerformClick();
+                    Assert.Equal("Проверка сервисов CalDAV, CardDAV, WebDAV, GraphQL прошла успешно", MessagePump.NextMessageBox());
 
-                vm.WebDavAddress = $"http://127.0.0.1:{WorkspaceFixture.FreePort()}/";
-                button.PerformClick();
-                Assert.Equal("Не удалось установить соединение с WebDAV", MessagePump.NextMessageBox());
-                MessagePump.Until(() => button.Enabled);
-            }
+                    vm.WebDavAddress = $"http://127.0.0.1:{WorkspaceFixture.FreePort()}/";
+                    button.PerformClick();
+                    Assert.Equal("Не удалось установить соединение с WebDAV", MessagePump.NextMessageBox());
+                    MessagePump.Until(() => button.Enabled);
+                }
+            });
         }
 
         [Fact]
         public void BusyBoardFillsTheHoursOfOneDayPerUserAndForAll()
         {
-            var day = new DateTime(2026, 12, 15);
-            FreeBusyEntry Entry(string user, DateTime from, DateTime to)
-                => new FreeBusyEntry { User = user, FreeBusy = new[] { new FreeBusyInfo { From = from, To = to } } };
-            var data = new FreeBusyData
+            UiThread.Run(() =>
             {
-                FreeBusy = new[]
+                var day = new DateTime(2026, 12, 15);
+                FreeBusyEntry Entry(string user, DateTime from, DateTime to)
+                    => new FreeBusyEntry { User = user, FreeBusy = new[] { new FreeBusyInfo { From = from, To = to } } };
+                var data = new FreeBusyData
                 {
-                    Entry(Anna, day.AddHours(9.25), day.AddHours(11 + 40 / 60.0)),
-                    Entry("boris@example.test", day.AddDays(1).AddHours(9), day.AddDays(1).AddHours(10)),
-                    Entry(Anna, day.AddHours(15), day.AddHours(16))
-                }
-            };
-            using (var board = new BusyBoard())
-            {
-                board.SetData(data, day, new Dictionary<string, string> { { Anna, "Анна Петрова" } });
+                    FreeBusy = new[]
+                    {
+                        Entry(Anna, day.AddHours(9.25), day.AddHours(11 + 40 / 60.0)),
+                        Entry("boris@example.test", day.AddDays(1).AddHours(9), day.AddDays(1).AddHours(10)),
+                        Entry(Anna, day.AddHours(15), day.AddHours(16))
+                    }
+                };
+                using (var board = new BusyBoard())
+                {
+                    board.SetData(data, day, new Dictionary<string, string> { { Anna, "Анна Петрова" } });
 
-                var grid = (TableLayoutPanel)typeof(BusyBoard).GetField("pnlBusyness", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board);
-                var users = (TableLayoutPanel)typeof(BusyBoard).GetField("pnlUsers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board);
-                int[] BusyHours(int row) => Enumerable.Range(0, 24).Where(hour => grid.GetControlFromPosition(hour, row) is TimeLabel).ToArray();
-                Assert.Equal(new[] { 9, 10, 11 }, BusyHours(1));
-                Assert.Equal(new[] { 9, 10, 11 }, BusyHours(2));
-                Assert.Empty(BusyHours(3));
-                Assert.Equal(new[] { "Все участники", "Анна Петрова", "boris@example.test" },
-                    users.Controls.Cast<Control>().Select(c => c.Text));
-            }
+                    var grid = (TableLayoutPanel)typeof(BusyBoard).GetField("pnlBusyness", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board);
+                    var users = (TableLayoutPanel)typeof(BusyBoard).GetField("pnlUsers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board);
+                    int[] BusyHours(int row) => Enumerable.Range(0, 24).Where(hour => grid.GetControlFromPosition(hour, row) is TimeLabel).ToArray();
+                    Assert.Equal(new[] { 9, 10, 11 }, BusyHours(1));
+                    Assert.Equal(new[] { 9, 10, 11 }, BusyHours(2));
+                    Assert.Empty(BusyHours(3));
+                    Assert.Equal(new[] { "Все участники", "Анна Петрова", "boris@example.test" },
+                        users.Controls.Cast<Control>().Select(c => c.Text));
+                }
+            });
         }
 
         [Theory]
@@ -121,19 +130,25 @@ namespace WmTests
         [InlineData(500, "Проблема с публикацией вложения")]
         public void MeetingErrorDialogGivesAdviceByCode(int code, string advice)
         {
-            var error = new ClientWebException(new WebException($"The remote server returned an error: ({code}) Error."), "PUT");
-            using (var form = new ErrorFormMeeting(error))
-                Assert.StartsWith(advice, Find<RichTextBox>(form, "richTextBoxError").Text);
+            UiThread.Run(() =>
+            {
+                var error = new ClientWebException(new WebException($"The remote server returned an error: ({code}) Error."), "PUT");
+                using (var form = new ErrorFormMeeting(error))
+                    Assert.StartsWith(advice, Find<RichTextBox>(form, "richTextBoxError").Text);
+            });
         }
 
         [Fact]
         public void MeetingErrorDialogGivesGeneralAdviceForOtherExceptions()
         {
-            using (var form = new ErrorFormMeeting(new InvalidOperationException("boom")))
+            UiThread.Run(() =>
             {
-                Assert.StartsWith("Проблема с публикацией вложения", Find<RichTextBox>(form, "richTextBoxError").Text);
-                Assert.Equal("boom", Find<TextBox>(form, "textBoxMessage").Text);
-            }
+                using (var form = new ErrorFormMeeting(new InvalidOperationException("boom")))
+                {
+                    Assert.StartsWith("Проблема с публикацией вложения", Find<RichTextBox>(form, "richTextBoxError").Text);
+                    Assert.Equal("boom", Find<TextBox>(form, "textBoxMessage").Text);
+                }
+            });
         }
     }
 }

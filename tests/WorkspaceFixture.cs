@@ -22,7 +22,7 @@ namespace WmTests
 
         public WorkspaceFixture()
         {
-            var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+            var exe = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new Uri(typeof(WorkspaceFixture).Assembly.CodeBase).LocalPath),
                 "../../../../stubs/WorkspaceServer/bin/Debug/net48/WorkspaceServer.exe"));
             Data = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(exe), "workspace.json")));
             Url = $"http://127.0.0.1:{FreePort()}";
@@ -47,9 +47,9 @@ namespace WmTests
         /// <summary>
         /// Stores settings for a new test profile and makes it the current one.
         /// </summary>
-        public Settings UseProfile(string email, SolutionType solutionType = SolutionType.Saas, string password = "")
+        public Settings UseProfile(string email, SolutionType solutionType = SolutionType.Saas, string password = "", string profile = null)
         {
-            SettingsProvider.Init("test-" + Guid.NewGuid());
+            SettingsProvider.Init(profile ?? "test-" + Guid.NewGuid());
             var settings = new Settings
             {
                 SolutionType = solutionType,

@@ -35,15 +35,21 @@ namespace CalDavSynchronizer
 
     internal static class XmlFile
     {
+        private static readonly object Locker = new object();
+
         public static T Read<T>(string path, T defaultValue)
         {
-            if (!File.Exists(path)) return defaultValue;
-            using (var stream = File.OpenRead(path)) return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+            lock (Locker)
+            {
+                if (!File.Exists(path)) return defaultValue;
+                using (var stream = File.OpenRead(path)) return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+            }
         }
 
         public static void Write<T>(string path, T value)
         {
-            using (var stream = File.Create(path)) new XmlSerializer(typeof(T)).Serialize(stream, value);
+            lock (Locker)
+                using (var stream = File.Create(path)) new XmlSerializer(typeof(T)).Serialize(stream, value);
         }
     }
 

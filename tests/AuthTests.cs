@@ -33,11 +33,7 @@ namespace WmTests
         [Fact]
         public async Task ExpiredTokenIsRefreshedUnknownRefreshSignsInAgainAndTheStoreKeepsHolders()
         {
-            var config = new AuthServiceConfig
-            {
-                UrlTokenO2 = _server.Url + "/token", UrlSSO = _server.Url + "/sso", ClientId = "refresh-" + Guid.NewGuid(),
-                TimeoutSec = 5, RetryAttempts = 1, UseSso = true
-            };
+            var config = _server.SsoConfig();
             var tokens = new AuthTokenService(new RegistryTokenStore());
             var service = new AuthService(config, tokens);
             await service.GetAccessToken(Anna);
@@ -69,11 +65,9 @@ namespace WmTests
         [Fact]
         public async Task SsoAddressWithoutListenerGivesHttpErrorSso()
         {
-            var config = new AuthServiceConfig
-            {
-                UrlSSO = $"http://127.0.0.1:{WorkspaceFixture.FreePort()}/sso", ClientId = "nobody-" + Guid.NewGuid(),
-                TimeoutSec = 5, RetryAttempts = 2, UseSso = true
-            };
+            var config = _server.SsoConfig();
+            config.UrlSSO = $"http://127.0.0.1:{WorkspaceFixture.FreePort()}/sso";
+            config.RetryAttempts = 2;
             var service = new AuthService(config, new AuthTokenService(new RegistryTokenStore()));
             var error = await Assert.ThrowsAsync<AuthException>(() => service.GetAccessToken(Anna));
             Assert.Equal(AuthExceptionStatus.HttpErrorSso, error.Status);

@@ -73,13 +73,8 @@ namespace WmTests
         [Fact]
         public async Task UnauthorizedAnswerInvalidatesTokenAndTheRetryUsesARenewedOne()
         {
-            var config = new AuthServiceConfig
-            {
-                UrlTokenO2 = _server.Url + "/token", UrlSSO = _server.Url + "/sso", ClientId = "retry-" + Guid.NewGuid(),
-                TimeoutSec = 5, RetryAttempts = 1, UseSso = true
-            };
             var tokens = new AuthTokenService(new RegistryTokenStore());
-            var service = new AuthService(config, tokens);
+            var service = new AuthService(_server.SsoConfig(), tokens);
             await service.GetAccessToken(Anna);
             tokens.Save(Anna, new TokensDataHolder { AccessToken = "stale", RefreshToken = tokens.Get(Anna).RefreshToken, Expiry = DateTime.Now.AddHours(1) });
 

@@ -73,6 +73,15 @@ namespace WmTests
         }
 
         /// <summary>
+        /// SSO sign-in at the stand-in under a client id of its own, so no other test's tokens count.
+        /// </summary>
+        public AuthManager.AuthServiceConfig SsoConfig() => new AuthManager.AuthServiceConfig
+        {
+            UrlTokenO2 = Url + "/token", UrlSSO = Url + "/sso", ClientId = "direct-" + Guid.NewGuid(),
+            TimeoutSec = 5, RetryAttempts = 1, UseSso = true
+        };
+
+        /// <summary>
         /// Status of a depth 0 PROPFIND on the stand-in's DAV with the given Authorization header.
         /// </summary>
         public int DavStatus(string authorization)

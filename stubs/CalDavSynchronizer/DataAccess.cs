@@ -86,12 +86,8 @@ namespace CalDavSynchronizer.DataAccess
     [Flags]
     public enum AccessPrivileges
     {
-        None = 0,
         Read = 1,
-        Modify = 2,
-        Create = 4,
-        Delete = 8,
-        All = Read | Modify | Create | Delete
+        All = 15
     }
 
     public class CalendarOwnerProperties
@@ -130,16 +126,14 @@ namespace CalDavSynchronizer.DataAccess
 
     public class AddressBookData
     {
-        public AddressBookData(Uri uri, string name, AccessPrivileges privileges)
+        public AddressBookData(Uri uri, string name)
         {
             Uri = uri;
             Name = name;
-            Privileges = privileges;
         }
 
         public Uri Uri { get; }
         public string Name { get; }
-        public AccessPrivileges Privileges { get; }
     }
 
     public class CalDavResources
@@ -246,7 +240,7 @@ namespace CalDavSynchronizer.DataAccess
         public async Task<IReadOnlyList<AddressBookData>> GetUserAddressBooks(bool useWellKnownUrl)
         {
             var collections = await GetCollections("carddav", useWellKnownUrl, "CR:addressbook-home-set", "CR:addressbook", "");
-            return collections.Select(c => new AddressBookData(c.Uri, Text(c.Prop, "D:displayname"), c.Privileges)).ToList();
+            return collections.Select(c => new AddressBookData(c.Uri, Text(c.Prop, "D:displayname"))).ToList();
         }
     }
 }

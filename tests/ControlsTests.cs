@@ -132,9 +132,12 @@ namespace WmTests
         {
             UiThread.Run(() =>
             {
-                var error = new ClientWebException(new WebException($"The remote server returned an error: ({code}) Error."), "PUT");
-                using (var form = new ErrorFormMeeting(error))
+                var text = $"The remote server returned an error: ({code}) Error.";
+                using (var form = new ErrorFormMeeting(new ClientWebException(new WebException(text), "PUT")))
+                {
                     Assert.StartsWith(advice, Find<RichTextBox>(form, "richTextBoxError").Text);
+                    Assert.Equal(text, Find<TextBox>(form, "textBoxMessage").Text);
+                }
             });
         }
 

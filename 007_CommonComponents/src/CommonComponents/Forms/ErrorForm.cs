@@ -7,8 +7,9 @@ using WebClientExtensions;
 namespace CommonComponents.Forms
 {
     /// <summary>
-    /// Error dialog: logs the exception through the given logger and shows its message (for a ClientWebException, the server's error text); derived
-    /// forms add their advice with FillTextErrorRichBox.
+    /// Error dialog: logs the exception through the given logger and shows its message (for a
+    /// ClientWebException, the server's error text); derived forms add their advice with
+    /// FillTextErrorRichBox.
     /// </summary>
     public class ErrorForm : Form
     {
@@ -26,7 +27,8 @@ namespace CommonComponents.Forms
             MinimizeBox = false;
             var textBoxMessage = new TextBox
             {
-                Name = "textBoxMessage", Text = ex is ClientWebException webEx ? webEx.TextError : ex.Message, ReadOnly = true, Multiline = true,
+                Name = "textBoxMessage", Text = ex is ClientWebException webEx ? webEx.TextError : ex.Message,
+                ReadOnly = true, Multiline = true,
                 Location = new Point(12, 12), Size = new Size(436, 60)
             };
             richTextBoxError = new RichTextBox

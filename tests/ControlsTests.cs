@@ -104,22 +104,33 @@ namespace WmTests
                     FreeBusy = new[]
                     {
                         Entry(Anna, day.AddHours(9.25), day.AddHours(11 + 40 / 60.0)),
-                        Entry("boris@example.test", day.AddDays(1).AddHours(9), day.AddDays(1).AddHours(10)),
+                        new FreeBusyEntry { User = "boris@example.test", FreeBusy = new[]
+                        {
+                            new FreeBusyInfo { From = day.AddDays(1).AddHours(9), To = day.AddDays(1).AddHours(10) },
+                            new FreeBusyInfo { From = day.AddHours(-5), To = day.AddHours(-3) }
+                        } },
                         Entry(Anna, day.AddHours(15), day.AddHours(16))
                     }
                 };
                 using (var board = new BusyBoard())
                 {
-                    board.SetData(data, day, new Dictionary<string, string> { { Anna, "Анна Петрова" } });
-
                     var grid = (TableLayoutPanel)typeof(BusyBoard).GetField("pnlBusyness", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board);
                     var users = (TableLayoutPanel)typeof(BusyBoard).GetField("pnlUsers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board);
                     int[] BusyHours(int row) => Enumerable.Range(0, 24).Where(hour => grid.GetControlFromPosition(hour, row) is TimeLabel).ToArray();
-                    Assert.Equal(new[] { 9, 10, 11 }, BusyHours(1));
-                    Assert.Equal(new[] { 9, 10, 11 }, BusyHours(2));
-                    Assert.Empty(BusyHours(3));
-                    Assert.Equal(new[] { "Все участники", "Анна Петрова", "boris@example.test" },
-                        users.Controls.Cast<Control>().Select(c => c.Text));
+                    // A refresh with a time of day in the date shows the same day and disposes the
+                    // labels it replaces.
+                    foreach (var onDate in new[] { day, day.AddHours(12) })
+                    {
+                        var replaced = grid.Controls.Cast<Control>().Concat(users.Controls.Cast<Control>()).ToList();
+                        board.SetData(data, onDate, new Dictionary<string, string> { { Anna, "Анна Петрова" } });
+
+                        Assert.All(replaced, label => Assert.True(label.IsDisposed));
+                        Assert.Equal(new[] { 9, 10, 11 }, BusyHours(1));
+                        Assert.Equal(new[] { 9, 10, 11 }, BusyHours(2));
+                        Assert.Empty(BusyHours(3));
+                        Assert.Equal(new[] { "Все участники", "Анна Петрова", "boris@example.test" },
+                            users.Controls.Cast<Control>().Select(c => c.Text));
+                    }
                 }
             });
         }

@@ -137,8 +137,8 @@ namespace WsVsto.Forms.Components
                     to = new DateTime(_onDate.Year, _onDate.Month, _onDate.Day, 23, 59, 59, DateTimeKind.Local);
                 }
 
-                // Intervals that start after the chosen day are dropped.
-                if (from.Date == _onDate)
+                // Intervals that start after the chosen day or end before it are dropped.
+                if (from.Date == _onDate.Date && to >= from)
                 {
                     if (from.Hour == to.Hour)
                     {
@@ -241,6 +241,7 @@ namespace WsVsto.Forms.Components
 
             var tt = new ToolTip();
             tt.SetToolTip(label, tooltipText ?? text);
+            label.Disposed += (sender, e) => tt.Dispose();
 
             return label;
         }
@@ -259,6 +260,10 @@ namespace WsVsto.Forms.Components
 
         private void TableClear()
         {
+            foreach (var control in pnlBusyness.Controls.Cast<Control>().Concat(pnlUsers.Controls.Cast<Control>()).ToList())
+            {
+                control.Dispose();
+            }
             pnlBusyness.Controls.Clear();
             pnlUsers.Controls.Clear();
         }
@@ -345,6 +350,10 @@ namespace WsVsto.Forms.Components
                 components.Dispose();
             }
             base.Dispose(disposing);
+            if (disposing)
+            {
+                _headerMembersFont.Dispose();
+            }
         }
         private void InitializeComponent()
         {

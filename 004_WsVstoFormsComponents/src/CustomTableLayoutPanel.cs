@@ -34,7 +34,7 @@ namespace WsVsto.Forms.Components
             {
                 RowStyles[i] = new RowStyle(SizeType.Absolute, rowHeight);
             }
-            for (int i = RowStyles.Count - 1; i < count; i++)
+            for (int i = RowStyles.Count; i < count; i++)
             {
                 RowStyles.Add(new RowStyle(SizeType.Absolute, rowHeight));
             }

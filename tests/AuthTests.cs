@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using AuthManager;
@@ -89,6 +91,18 @@ namespace WmTests
                 Assert.Equal("right", await result);
                 Assert.Contains("Outlook", await answer.Content.ReadAsStringAsync());
             }
+        }
+
+        [Fact]
+        public void LoginAddressCarriesTheScopesAndTheStateEncodedOnce()
+        {
+            var generatorType = typeof(AuthService).Assembly.GetType("AuthManager.AuthLogin.AuthLoginUrlGenerator");
+            var generator = Activator.CreateInstance(generatorType, "http://localhost/login", "client", "http://localhost:5000", "userinfo caldav.api");
+            var address = new Uri((string)generatorType.GetMethod("GetFullUri").Invoke(generator, null));
+            var query = address.Query.TrimStart('?').Split('&').Select(pair => pair.Split('='))
+                .ToDictionary(pair => pair[0], pair => WebUtility.UrlDecode(pair[1]));
+            Assert.Equal("userinfo caldav.api", query["scope"]);
+            Assert.Equal(generatorType.GetMethod("GetParamState").Invoke(generator, null), query["state"]);
         }
 
         [Fact]

@@ -112,8 +112,8 @@ namespace AuthManager.AuthLogin
                 var request = context.Request;
                 var state = request.QueryString.Get("state");
                 var code = request.QueryString.Get("code");
-                // Requests whose state differs or that lack a code are skipped without a response,
-                // and the loop keeps waiting.
+                // Requests whose state differs or that lack a code get an empty answer, and the
+                // loop keeps waiting.
                 if (referenceState == state && !string.IsNullOrEmpty(code))
                 {
                     byte[] buffer = Encoding.UTF8.GetBytes(ResponseBody);
@@ -122,8 +122,11 @@ namespace AuthManager.AuthLogin
                     Stream output = response.OutputStream;
                     await output.WriteAsync(buffer, 0, buffer.Length);
                     await output.FlushAsync();
+                    response.Close();
                     return code;
                 }
+
+                context.Response.Close();
             }
 
             return null;

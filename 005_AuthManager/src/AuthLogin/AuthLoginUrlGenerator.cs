@@ -53,10 +53,10 @@ namespace AuthManager.AuthLogin
                 {"state", _paramState},
                 {"response_type", "code"},
             };
-            // Each value is escaped and then form-encoded, so Base64 characters such as '+' and
-            // '/' stay intact in the query.
+            // Each value is form-encoded once, so Base64 characters such as '+' and '/' and the
+            // spaces between scopes stay intact in the query.
             return string.Join("&", dict.Select(item => item.Key + "=" +
-                                                        WebUtility.UrlEncode(Uri.EscapeUriString(item.Value))));
+                                                        WebUtility.UrlEncode(item.Value)));
         }
 
         private static string GenerateRandomString(int length)

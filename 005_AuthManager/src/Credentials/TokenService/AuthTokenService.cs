@@ -67,7 +67,7 @@ namespace AuthManager.Credentials.TokenService
             var storeKey = GetKey(userMail);
             _tokensDict.AddOrUpdate(
                 storeKey,
-                _store.Save(storeKey, new TokensDataHolder()),
+                key => _store.Save(storeKey, new TokensDataHolder()),
                 (key, oldToken) => _store.Save(storeKey, oldToken.CreateNewBasedRefresh())
             );
         }

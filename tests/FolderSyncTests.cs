@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using DialogResult = System.Windows.Forms.DialogResult;
 using CalDavSynchronizer.Contracts;
@@ -121,10 +123,23 @@ namespace WmTests
         }
 
         [Fact]
-        public async Task CheckConnectionNeedsTheRightPassword()
+        public async Task CheckConnectionNeedsTheRightPasswordAndAServerThatAnswers()
         {
             Assert.True(await SyncModule.CheckConnection(Anna, _server.Url + "/", "anna-pass", true));
             Assert.False(await SyncModule.CheckConnection(Anna, _server.Url + "/", "wrong", true));
+
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var check = SyncModule.CheckConnection(Anna, $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/", "anna-pass", true);
+                Assert.Same(check, await Task.WhenAny(check, Task.Delay(TimeSpan.FromSeconds(30))));
+                Assert.False(await check);
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
 
         internal class DialogsDouble : IUIService

@@ -262,7 +262,8 @@ namespace Sync
 
         /// <summary>
         /// Reuses the stored name and id, and points the options at the current folder, making it
-        /// again if it has gone.
+        /// again if it has gone. It returns null when the folder can't be made again, so the caller
+        /// keeps the stored options.
         /// </summary>
         private Options ModifyCalendarOptions(Options oldOptions, 
                                               Options newOptions, 
@@ -295,6 +296,8 @@ namespace Sync
                     LoggerWm.Error(errorMessage + ":\r\n" + ex.Message);
                 }
             }
+
+            if (folder is null) return null;
 
             try
             {

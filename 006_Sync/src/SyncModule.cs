@@ -219,7 +219,7 @@ namespace Sync
                     var p = new Progress<float>();
                     p.ProgressChanged += (obj, value)
                         => progressBar.SetProgressValue(50 + (int)(value * 50));
-                    await (ComponentContainer as ComponentContainer)?.SynchronizeNow(p);
+                    await ((ComponentContainer as ComponentContainer)?.SynchronizeNow(p) ?? Task.CompletedTask);
                     progressBar.SetProgressValue(100);
                     LoggerWm.Info("Завершение синхронизации в ручном режиме.");
                 }
@@ -250,7 +250,7 @@ namespace Sync
                    email,
                    SecureStringUtility.ToSecureString(passwordOrToken),
                     webDavAddress,
-                    TimeSpan.FromDays(5),
+                    TimeSpan.FromSeconds(5),
                     useBasicAuth ? ServerAdapterType.GenericCalDavWithContacts : ServerAdapterType.GoogleWithContacts,
                     false,
                    false,

@@ -69,7 +69,7 @@ namespace GraphQL
                     ""from"": ""{fromString}"",
                     ""to"": ""{toString}"",
                     ""forUsers"": [
-                        ""{string.Join("\",\"", users)}""
+                        {string.Join(",", users.Select(user => "\"" + user + "\""))}
                     ]
                 }},
                 ""query"": ""query FreebusyQuery($from: Time!, $to: Time!, $forUsers: [String!]!, $excludeUID: UID, $excludeRecurrenceDate: Time) {{\n  freebusy(\n    from: $from\n    to: $to\n    forUsers: $forUsers\n    excludeUID: $excludeUID\n    excludeRecurrenceDate: $excludeRecurrenceDate\n  ) {{\n    user\n    freebusy {{\n      from\n      to\n      __typename\n    }}\n    __typename\n  }}\n}}\n""

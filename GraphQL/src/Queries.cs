@@ -50,8 +50,7 @@ namespace GraphQL
                 }},
                 ""query"": ""query Calendar($uid: UID!) {{\n  calendar(uid: $uid) {{\n    uid\n    title\n    description\n    type\n    access\n    isMLCostil\n    isDefault\n    color\n    freebusyEnabled\n    shareReminders\n    receiveSharedReminders\n    sharingToken {{\n      token\n      __typename\n    }}\n    owner {{\n      email\n      name\n      __typename\n    }}\n    attendees(inviteTypes: [DIRECT]) {{\n      user {{\n        name\n        email\n        __typename\n      }}\n      access\n      status\n      __typename\n    }}\n    reminders {{\n      type\n      interval\n      __typename\n    }}\n    sync {{\n      URL\n      __typename\n    }}\n    __typename\n  }}\n}}\n""
             ";
-            string result = await QueryAsync(query, _urlProvider.GetUrl());
-            return result;
+            return await QueryAsync(query, _urlProvider.GetUrl());
         }
 
         /// <summary>
@@ -74,8 +73,7 @@ namespace GraphQL
                 }},
                 ""query"": ""query FreebusyQuery($from: Time!, $to: Time!, $forUsers: [String!]!, $excludeUID: UID, $excludeRecurrenceDate: Time) {{\n  freebusy(\n    from: $from\n    to: $to\n    forUsers: $forUsers\n    excludeUID: $excludeUID\n    excludeRecurrenceDate: $excludeRecurrenceDate\n  ) {{\n    user\n    freebusy {{\n      from\n      to\n      __typename\n    }}\n    __typename\n  }}\n}}\n""
             ";
-            string result = await QueryAsync(query, _urlProvider.GetUrl());
-            return result;
+            return await QueryAsync(query, _urlProvider.GetUrl());
         }
 
         /// <summary>

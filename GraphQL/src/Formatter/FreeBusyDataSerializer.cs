@@ -9,8 +9,7 @@ namespace GraphQL.Formatter
         /// </summary>
         public FreeBusyRoot GetFreeBusyFromJson(string jsonString)
         {
-            FreeBusyRoot freeBusyRoot = JsonConvert.DeserializeObject<FreeBusyRoot>(jsonString);
-            return freeBusyRoot;
+            return JsonConvert.DeserializeObject<FreeBusyRoot>(jsonString);
         }
     }
 }

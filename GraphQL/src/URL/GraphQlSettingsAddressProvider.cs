@@ -11,8 +11,7 @@ namespace GraphQL.URL
         /// </summary>
         public string GetUrl()
         {
-            var daemonSettings = SettingsProvider.Load();
-            var graphQlAddress = daemonSettings.GraphQlAddress;
+            var graphQlAddress = SettingsProvider.Load().GraphQlAddress;
             // A missing or empty address throws instead of returning a usable URL.
             if (string.IsNullOrEmpty(graphQlAddress))
                 throw new Exception("В настройках не задан адрес GraphQL сервера VK WorkSpace");

@@ -14,11 +14,11 @@ namespace Configuration
 
         public static byte[] Encode(string password) 
         {
-            byte[] encData_old = ProtectedData.Protect(Encoding.Unicode.GetBytes(password), null, DataProtectionScope.CurrentUser);
-            byte[] encData_new = new byte[encData_old.Length + 1];
-            encData_new[0] = MAGIC_FIRST_BYTE;
-            Array.Copy(encData_old, 0, encData_new, 1, encData_old.Length);
-            return encData_new;
+            byte[] protectedData = ProtectedData.Protect(Encoding.Unicode.GetBytes(password), null, DataProtectionScope.CurrentUser);
+            byte[] markedData = new byte[protectedData.Length + 1];
+            markedData[0] = MAGIC_FIRST_BYTE;
+            Array.Copy(protectedData, 0, markedData, 1, protectedData.Length);
+            return markedData;
         }
 
         public static string Decode(byte[] data)
@@ -27,12 +27,11 @@ namespace Configuration
             {
                 // An empty array throws here and yields an empty string, as does any blob another
                 // Windows user protected.
-                var encData_new = new byte[data.Length - 1];
-                Array.Copy(data, 1, encData_new, 0, data.Length - 1);
-                byte[] rawData = ProtectedData.Unprotect(encData_new, null, DataProtectionScope.CurrentUser);
+                var protectedData = new byte[data.Length - 1];
+                Array.Copy(data, 1, protectedData, 0, data.Length - 1);
+                byte[] rawData = ProtectedData.Unprotect(protectedData, null, DataProtectionScope.CurrentUser);
                 // Trailing nulls are trimmed after decoding as UTF-16.
-                string oldPassword = Encoding.Unicode.GetString(rawData).TrimEnd('\0');
-                return oldPassword;
+                return Encoding.Unicode.GetString(rawData).TrimEnd('\0');
             }
             catch (Exception)
             {

@@ -17,9 +17,9 @@ namespace Configuration
             // to the default.
             if (obj.GetType().IsArray)
             {
-                string o2authPassword = Passwords.Decode((byte[])obj);
-                if (!string.IsNullOrEmpty(o2authPassword))
-                    return (T)(object)o2authPassword;
+                string password = Passwords.Decode((byte[])obj);
+                if (!string.IsNullOrEmpty(password))
+                    return (T)(object)password;
                 else
                     return defaultValue;
 

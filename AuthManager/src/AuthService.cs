@@ -60,6 +60,6 @@ namespace AuthManager
             => !string.IsNullOrEmpty(tokens?.AccessToken) && tokens.Expiry > DateTime.Now;
 
         private static IAuthLogin CreateLogin(AuthServiceConfig config)
-            => config.UseSso ? new AuthLoginSSO(config) : (IAuthLogin)new AuthLoginO2(config);
+            => config.UseSso ? new AuthLoginSSO(config) : new AuthLoginO2(config);
     }
 }

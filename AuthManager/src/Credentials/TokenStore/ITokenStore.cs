@@ -5,8 +5,8 @@ namespace AuthManager.Credentials.TokenStore
         /// <summary>
         /// Returns the holder as stored; that value is what gets cached.
         /// </summary>
-        TokensDataHolder Save(string userMail, TokensDataHolder token);
+        TokensDataHolder Save(string storeKey, TokensDataHolder token);
 
-        TokensDataHolder Load(string userMail);
+        TokensDataHolder Load(string storeKey);
     }
 }

@@ -12,9 +12,9 @@ namespace AuthManager.Credentials.TokenStore
     {
         private const string TokensKey = @"Software\GALDELIX WorkSpace Outlook Plugin\Tokens\";
 
-        public TokensDataHolder Save(string userMail, TokensDataHolder token)
+        public TokensDataHolder Save(string storeKey, TokensDataHolder token)
         {
-            using (var key = Registry.CurrentUser.CreateSubKey(TokensKey + userMail))
+            using (var key = Registry.CurrentUser.CreateSubKey(TokensKey + storeKey))
             {
                 key.SetValue(nameof(TokensDataHolder.AccessToken), Passwords.Encode(token.AccessToken ?? string.Empty));
                 key.SetValue(nameof(TokensDataHolder.RefreshToken), Passwords.Encode(token.RefreshToken ?? string.Empty));
@@ -23,9 +23,9 @@ namespace AuthManager.Credentials.TokenStore
             return token;
         }
 
-        public TokensDataHolder Load(string userMail)
+        public TokensDataHolder Load(string storeKey)
         {
-            using (var key = Registry.CurrentUser.OpenSubKey(TokensKey + userMail))
+            using (var key = Registry.CurrentUser.OpenSubKey(TokensKey + storeKey))
             {
                 if (key == null)
                     return new TokensDataHolder();

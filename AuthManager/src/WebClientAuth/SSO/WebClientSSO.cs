@@ -35,8 +35,7 @@ namespace AuthManager.WebClientAuth.SSO
             {
                 // A null or empty reply deserializes to null rather than throwing, so the caller
                 // can get null back.
-                var result = JsonConvert.DeserializeObject<SSOResponseBody>(responseStr);
-                return result;
+                return JsonConvert.DeserializeObject<SSOResponseBody>(responseStr);
 
             }
             catch (Exception e)

@@ -72,14 +72,14 @@ namespace Sync
             {
                 try
                 {
-                    string accessToken =
+                    string passwordOrToken =
                             useBasicAuth
                                 ? settings.Password
                                 : await new AuthServiceVM().GetAccessToken();
                     
                     var webDavClient = SynchronizerFactory.CreateWebDavClient(
                         settings.Email,
-                        accessToken.ToSecureString(),
+                        passwordOrToken.ToSecureString(),
                         settings.CalDavAddress,
                         TimeSpan.FromDays(5),
                         useBasicAuth ? ServerAdapterType.WebDavHttpClientBased : ServerAdapterType.VkwsAdapter,
@@ -111,24 +111,23 @@ namespace Sync
                 break;
             }
 
-             // The counter is reused here as the calendar index, not as a count of auth failures.
-             badAuthTries = 0;
+            int calendarIndex = 0;
 
-            while (badAuthTries < cals.Count)
+            while (calendarIndex < cals.Count)
             {
-                var cal = cals[badAuthTries];
+                var cal = cals[calendarIndex];
                 // The calendar id is the second-to-last path segment, because the URI ends with a
                 // slash: for ".../calendars/<id>/" the split gives a trailing empty string.
-                var c = cal.Uri.ToString().Split('/');
+                var segments = cal.Uri.ToString().Split('/');
 
-                var owner = await new CalendarService(new AuthServiceVM()).GetCalendarOwner(c[c.Length - 2]);
+                var owner = await new CalendarService(new AuthServiceVM()).GetCalendarOwner(segments[segments.Length - 2]);
 
                 var ownerProps = new CalendarOwnerProperties(
                     owner.Email,
                     !owner.Email.Equals(settings.Email, StringComparison.InvariantCultureIgnoreCase)
                 );
 
-                cals[badAuthTries] = new CalendarData(
+                cals[calendarIndex] = new CalendarData(
                     cal.Uri,
                     cal.Name,
                     cal.Color,
@@ -137,7 +136,7 @@ namespace Sync
                     ownerProps
                 );
 
-                badAuthTries++;
+                calendarIndex++;
             }
 
             return cals;
@@ -191,9 +190,7 @@ namespace Sync
                     calendarName = ReplaceDotsWithUnderscores(calendarName);
                 }
 
-                var calendarFolder = _calendarFolderManager.CreateFolder(calendarName);
-
-                return calendarFolder;
+                return _calendarFolderManager.CreateFolder(calendarName);
             }
             catch (Exception ex)
             {
@@ -390,7 +387,7 @@ namespace Sync
             // Decided after the password prompt, so a password just entered switches this run to
             // basic auth.
             var useBasicAuth = !String.IsNullOrEmpty(settings.Password);
-            var accessToken = 
+            var passwordOrToken = 
                     useBasicAuth 
                         ? settings.Password 
                         :  await new AuthServiceVM().GetAccessToken();
@@ -421,7 +418,7 @@ namespace Sync
                     ConflictResolution = ConflictResolution.Automatic,
                     PreemptiveAuthentication = useBasicAuth,
                     ForceBasicAuthentication = useBasicAuth,
-                    Password = accessToken.ToSecureString(),
+                    Password = passwordOrToken.ToSecureString(),
                     SynchronizationIntervalInMinutes = settings.CalendarSyncRate,
                     UserName = settings.Email,
                     SynchronizationMode =
@@ -442,10 +439,10 @@ namespace Sync
                     },
                 };
 
-                var c = calendar.Uri.ToString().Split('/');
+                var segments = calendar.Uri.ToString().Split('/');
                 // Calendars whose id segment is not a GUID are skipped and get no folder or
                 // options.
-                if (Guid.TryParse(c[c.Length - 2], out var calendarId))
+                if (Guid.TryParse(segments[segments.Length - 2], out var calendarId))
                 {
                     if (!options.ContainsKey(calendarId))
                     {

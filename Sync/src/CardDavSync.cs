@@ -45,18 +45,18 @@ namespace Sync
                 throw new Exception("В настройках не задан адрес CardDAV сервера GALDELIX WorkSpace");
 
             var useBasicAuth = !string.IsNullOrEmpty(settings.Password);
-            var password = useBasicAuth ? settings.Password : await new AuthServiceVM().GetAccessToken();
+            var passwordOrToken = useBasicAuth ? settings.Password : await new AuthServiceVM().GetAccessToken();
             var serverAdapterType = useBasicAuth ? ServerAdapterType.WebDavHttpClientBased : ServerAdapterType.VkwsAdapter;
 
-            var webDavClient = SynchronizerFactory.CreateWebDavClient(settings.Email, password.ToSecureString(),
+            var webDavClient = SynchronizerFactory.CreateWebDavClient(settings.Email, passwordOrToken.ToSecureString(),
                 settings.CardDavAddress, TimeSpan.FromDays(5), serverAdapterType, false, useBasicAuth, useBasicAuth,
                 null, false, false);
             var addressBooks = await new CardDavDataAccess(new Uri(settings.CardDavAddress), webDavClient).GetUserAddressBooks(true);
 
             foreach (var addressBook in addressBooks)
             {
-                var c = addressBook.Uri.ToString().Split('/');
-                if (!Guid.TryParse(c[c.Length - 2], out var addressBookId))
+                var segments = addressBook.Uri.ToString().Split('/');
+                if (!Guid.TryParse(segments[segments.Length - 2], out var addressBookId))
                     continue;
 
                 var folder = _contactsFolderManager.GetOrCreateFolder(addressBook.Name, _addressBooksGroupName);
@@ -67,7 +67,7 @@ namespace Sync
                     CalenderUrl = addressBook.Uri.ToString(),
                     EmailAddress = settings.Email,
                     UserName = settings.Email,
-                    Password = password.ToSecureString(),
+                    Password = passwordOrToken.ToSecureString(),
                     ServerAdapterType = serverAdapterType,
                     PreemptiveAuthentication = useBasicAuth,
                     ForceBasicAuthentication = useBasicAuth,

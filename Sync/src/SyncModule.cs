@@ -250,7 +250,7 @@ namespace Sync
                    email,
                    SecureStringUtility.ToSecureString(passwordOrToken),
                     webDavAddress,
-                    TimeSpan.FromSeconds(5),
+                    TimeSpan.FromSeconds(CLIENT_TIMEOUT),
                     useBasicAuth ? ServerAdapterType.GenericCalDavWithContacts : ServerAdapterType.GoogleWithContacts,
                     false,
                    false,
@@ -331,12 +331,10 @@ namespace Sync
                     return;
                 }
 
-                string path = Path.Combine(
+                string dataDirectoryForLogFile = Path.Combine(
                                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                                     "GALDELIX WorkSpace Outlook Plugin",
                                     "CalDavSync");
-
-                var dataDirectoryForLogFile = path;
 
                 ComponentContainer = new ComponentContainer(
                     Application,
@@ -404,8 +402,7 @@ namespace Sync
         private static void ComponentContainer_SynchronizationFailedWhileReportsFormWasNotVisible(object sender, EventArgs e)
         {
             // Re-raised with a null sender; subscribers cannot rely on the sender.
-            var handler = SynchronizationFailedWhileReportsFormWasNotVisible;
-            handler?.Invoke(null, EventArgs.Empty);
+            SynchronizationFailedWhileReportsFormWasNotVisible?.Invoke(null, EventArgs.Empty);
         }
 
         private static void ComponentContainer_StatusChanged(object sender, SchedulerStatusEventArgs e)

@@ -137,9 +137,7 @@ namespace WsVsto.Forms.Components
                 return false;
             }
 
-            var asyncCheckTaskResult = await asyncCheckTask;
-
-            return asyncCheckTaskResult.IsConnected;
+            return (await asyncCheckTask).IsConnected;
         }
 
         private async Task TestConnection(float timeOut = 2.0f)

@@ -239,9 +239,9 @@ namespace WsVsto.Forms.Components
 
             label.AutoEllipsis = true;
 
-            var tt = new ToolTip();
-            tt.SetToolTip(label, tooltipText ?? text);
-            label.Disposed += (sender, e) => tt.Dispose();
+            var toolTip = new ToolTip();
+            toolTip.SetToolTip(label, tooltipText ?? text);
+            label.Disposed += (sender, e) => toolTip.Dispose();
 
             return label;
         }

@@ -216,10 +216,10 @@ namespace Sync
                     // value of 0.4 shows 50 + 20 = 70.
                     progressBar.SetProgressValue(50);
                     CalDavSynchronizer.ComponentContainer.EnsureSynchronizationContext();
-                    var p = new Progress<float>();
-                    p.ProgressChanged += (obj, value)
+                    var progress = new Progress<float>();
+                    progress.ProgressChanged += (obj, value)
                         => progressBar.SetProgressValue(50 + (int)(value * 50));
-                    await ((ComponentContainer as ComponentContainer)?.SynchronizeNow(p) ?? Task.CompletedTask);
+                    await ((ComponentContainer as ComponentContainer)?.SynchronizeNow(progress) ?? Task.CompletedTask);
                     progressBar.SetProgressValue(100);
                     LoggerWm.Info("Завершение синхронизации в ручном режиме.");
                 }

@@ -69,9 +69,7 @@ namespace WsVsto.Forms.Components
 
             try
             {
-                // RowHeight (24) is used as the number of hour slots here and in the header, so
-                // changing it changes the grid's hours too.
-                _allFreeBusyPerHours = new List<Model.TimeMinutesRange>[RowHeight];
+                _allFreeBusyPerHours = new List<Model.TimeMinutesRange>[pnlBusyness.ColumnCount];
 
                 // With null data or a null FreeBusy array, the comparison is false and no
                 // participant rows are made.
@@ -118,7 +116,7 @@ namespace WsVsto.Forms.Components
         /// </summary>
         private List<Model.TimeMinutesRange>[] FreeBusyInfoToHourRanges(FreeBusyInfo[] userFreeBusy)
         {
-            var dailyRanges = new List<Model.TimeMinutesRange>[RowHeight];
+            var dailyRanges = new List<Model.TimeMinutesRange>[pnlBusyness.ColumnCount];
 
             foreach (var info in userFreeBusy)
             {
@@ -183,7 +181,7 @@ namespace WsVsto.Forms.Components
 
         private void DrawHeaderBusynessPanel()
         {
-            for (int i = 0; i < RowHeight; i++)
+            for (int i = 0; i < pnlBusyness.ColumnCount; i++)
             {
                 pnlBusyness.Controls.Add(CreateLabel(i + ":00"), i, 0);
             }
